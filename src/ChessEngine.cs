@@ -210,7 +210,7 @@ namespace X3
                         if (ComputerMove != null)
                         {
                             Console.Out.WriteLine("move " + Move.Description(ComputerMove));
-                            if (Board.Phase == Phase.Opening)
+                            if (Board.Phase == GamePhase.Oppening)
                                 _chessBoard.MakeUserMove(ComputerMove);
                             else
                             _chessBoard.MakeMove(ComputerMove);

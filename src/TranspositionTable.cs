@@ -1,7 +1,7 @@
 namespace X3
 {
     /// <summary>
-    /// One slot per index, with separate tables for each side to move, indexed by key modulo Size.
+    /// One slot per index, with separate tables for each side to move, indexed by the unsigned key modulo Size.
     /// </summary>
     class TranspositionTable
     {
@@ -39,7 +39,7 @@ namespace X3
         }
         public void Store(long key, bool whiteOnMove, int depth, int value, HashFlag flag)
         {
-            int i = (int)(key % Size);
+            int i = (int)((ulong)key % (ulong)Size);
             if (whiteOnMove)
             {
                 // Depth-preferred replacement: only a strictly deeper result overwrites the slot.
@@ -75,7 +75,7 @@ namespace X3
         /// </summary>
         public bool Retrive(long key, bool whiteOnMove, int depth, int alpha, int beta, out int value)
         {
-            int i = (int)(key % Size);
+            int i = (int)((ulong)key % (ulong)Size);
             if (whiteOnMove)
             {
                 if ((depth <= white[i].Depth) & (key == white[i].Key))
