@@ -159,7 +159,8 @@ namespace X3
                                     // Only the first four characters of each token are kept. A
                                     // count at or above the current max goes to the front, and
                                     // others are appended. For example, "e2e4{5} d2d4{3} g1f3{7}"
-                                    // produces ,"<key>.g1f3.e2e4.d2d4".
+                                    // produces ,"<key>.g1f3.e2e4.d2d4", the key in the unsigned
+                                    // form that Openings.GetMove compares.
                                     if (curr < max)
                                         str += s.Substring(0, 4) + ".";
                                     else
@@ -169,7 +170,7 @@ namespace X3
                                     }
 
                                 }
-                                writer.WriteLine(",\"" + key + "." + str.Substring(0, str.Length - 1) + "\"");
+                                writer.WriteLine(",\"" + unchecked((ulong)key) + "." + str.Substring(0, str.Length - 1) + "\"");
                                 count++;
                                 if (count % 10 == 0)
                                 {

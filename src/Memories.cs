@@ -70,7 +70,11 @@ namespace X3
                 TextReader reader = new StreamReader(name);
                 text = reader.ReadToEnd();
                 lines = text.Split(delimiters,  StringSplitOptions.RemoveEmptyEntries );
-
+                reader.Close();
+                // After the header, a FEN line and then its line of "move{popularity}" tokens.
+                for (int index = 1; index + 1 < lines.Length; index += 2)
+                    foreach (string token in lines[index + 1].Split(' '))
+                        AdjustPosition(lines[index], token.Substring(0, token.IndexOf('{')), Int32.Parse(token.Substring(token.IndexOf('{') + 1).TrimEnd('}')));
 
                 return true;
             }

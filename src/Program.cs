@@ -4,8 +4,23 @@ namespace X3
 {
     class Program
     {
+        /// <summary>
+        /// The defaults: the start position, and each gene that DNA reads at DNA's own value.
+        /// </summary>
         static void Configure(Hashtable d)
         {
+            Settings none = new Settings(MyName(), new Hashtable());
+            DNA dna = new DNA(ref none);
+            d.Add("FEN", Board.INITIAL_POSITION);
+            foreach (string gene in new string[] { "_KING", "_QUEEN", "_ROOK", "_BISHOP", "_KNIGHT", "_PAWN",
+                "_WHITE_KING", "_WHITE_QUEEN", "_WHITE_ROOK", "_WHITE_BISHOP", "_WHITE_KNIGHT", "_WHITE_PAWN",
+                "_BLACK_KING", "_BLACK_QUEEN", "_BLACK_ROOK", "_BLACK_BISHOP", "_BLACK_KNIGHT", "_BLACK_PAWN",
+                "_DOUBLED_PAWN_PENALTY", "_ISOLATED_PAWN_PENALTY", "_BACKWARDS_PAWN_PENALTY", "_ROOK_SEMI_OPEN_FILE_BONUS",
+                "_ROOK_OPEN_FILE_BONUS", "_ROOK_ON_SEVENTH_BONUS", "_TWO_BISHOPS", "_IN_CHECK", "_ENDGAME_PHASE",
+                "_LATE_MIDDLEGAME_PHASE", "_ENDGAME_PAWN_FACTOR", "_ENDGAME_PAWN_SPEED", "_QUEEN_SIDE_CASTLE_BONUS",
+                "_KING_SIDE_CASTLE_BONUS", "_ENPASSANT_BONUS", "_KING_ATTACK_BONUS", "_CHECK_REMOVAL",
+                "_KILLER1_BONUS", "_KILLER2_BONUS" })
+                d.Add(gene, (int)(Int16)typeof(DNA).GetField(gene).GetValue(dna));
         }
 
         /// <summary>
