@@ -394,7 +394,7 @@ namespace X3
                 return 0;
 
             List<Move> moves = Pseudo(false);
-            Order(moves, ply, first);
+            Order(moves, ply, first, check);
             int best = -MATE - 1;
             int legal = 0;
             HashFlag flag = HashFlag.Alpha;
@@ -453,7 +453,7 @@ namespace X3
             if (stand > alpha)
                 alpha = stand;
             List<Move> moves = Pseudo(true);
-            Order(moves, ply, null);
+            Order(moves, ply, null, InCheck());
             foreach (Move m in moves)
             {
                 if (m.Evaluation < 0)
@@ -487,9 +487,9 @@ namespace X3
         /// Sorts the moves best first, their score in Evaluation: the previous best, captures by
         /// their exchange value, the killers, promotions, and the capture of a checking piece.
         /// </summary>
-        private void Order(List<Move> moves, int ply, Move first)
+        private void Order(List<Move> moves, int ply, Move first, bool check)
         {
-            short checker = InCheck() ? Attacker(KingSquare(Side), Colour(!Side), false) : (short)0;
+            short checker = check ? Attacker(KingSquare(Side), Colour(!Side), false) : (short)0;
             foreach (Move m in moves)
             {
                 int score = 0;
