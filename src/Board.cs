@@ -171,7 +171,7 @@ namespace X3
 
         public List<Move> Generator()
         {
-            return Legal(false);
+            return Legal();
         }
 
         public void MakeMove(Move move)
@@ -186,7 +186,7 @@ namespace X3
         public void MakeUserMove(Move move)
         {
             FigureType promotion = (move.Promotion == FigureType.Unknown) ? FigureType.Queen : move.Promotion;
-            List<Move> moves = Legal(false).FindAll(delegate(Move m) { return (m.From == move.From) && (m.To == move.To); });
+            List<Move> moves = Legal().FindAll(delegate(Move m) { return (m.From == move.From) && (m.To == move.To); });
             if (moves.Count == 0)
                 return;
             Move played = moves.Find(delegate(Move m) { return m.Promotion == promotion; }) ?? moves[0];
@@ -198,7 +198,7 @@ namespace X3
                 _memories.Serialize(LEARNING_FILE);
             }
             ThreeFold = Repeated(2);
-            GameEnded = ThreeFold || (FiftyMovesRule >= 100) || (Legal(false).Count == 0);
+            GameEnded = ThreeFold || (FiftyMovesRule >= 100) || (Legal().Count == 0);
         }
 
         public void UnmakeMove()
@@ -265,7 +265,7 @@ namespace X3
 
         public void TestMoves()
         {
-            List<Move> moves = Legal(false);
+            List<Move> moves = Legal();
             Console.Out.WriteLine(string.Join(" ", moves.ConvertAll(delegate(Move m) { return m.Anot; }).ToArray()));
             Console.Out.WriteLine("Moves = {0}", moves.Count);
         }
@@ -274,7 +274,7 @@ namespace X3
         {
             long total = 0;
             if (divide && (depth > 0))
-                foreach (Move m in Legal(false))
+                foreach (Move m in Legal())
                 {
                     Make(m);
                     long nodes = Perft(depth - 1);
@@ -294,7 +294,7 @@ namespace X3
         public void Test()
         {
             int faults = 0;
-            List<Move> moves = Legal(false);
+            List<Move> moves = Legal();
             foreach (Move m in moves)
             {
                 string fen = Position;
@@ -323,12 +323,12 @@ namespace X3
         /// </summary>
         public Move ComputerMove()
         {
-            List<Move> moves = Legal(false);
+            List<Move> moves = Legal();
             if (moves.Count == 0)
                 return null;
             if (Phase == GamePhase.Oppening)
             {
-                Move known = Find(moves, _memories.GetBestMove(Position, _dna._RANDOM)) ?? Find(moves, Openings.GetMove(ZobristKey));
+                Move known = KnownMove(moves);
                 if (known != null)
                     return known;
             }
@@ -672,12 +672,8 @@ namespace X3
 
         private static void RecognisePhase()
         {
-            if (Phase == GamePhase.Oppening)
-            {
-                List<Move> moves = Legal(false);
-                if ((Find(moves, _memories.GetBestMove(Position, _dna._RANDOM)) ?? Find(moves, Openings.GetMove(ZobristKey))) != null)
-                    return;
-            }
+            if ((Phase == GamePhase.Oppening) && (KnownMove(Legal()) != null))
+                return;
             int material = 0;
             foreach (Figure f in Alive(_white, _black))
                 if (f.Type != FigureType.King)
@@ -752,6 +748,14 @@ namespace X3
                 for (int index = 1; index < side.Figure.Length; index++)
                     if (_board[side.Figure[index].Square] == side.Figure[index])
                         yield return side.Figure[index];
+        }
+
+        /// <summary>
+        /// The learned move for the position, else the book's, when it is one of the moves.
+        /// </summary>
+        private static Move KnownMove(List<Move> moves)
+        {
+            return Find(moves, _memories.GetBestMove(Position, _dna._RANDOM)) ?? Find(moves, Openings.GetMove(ZobristKey));
         }
 
         private static Move Find(List<Move> moves, string text)
@@ -943,10 +947,10 @@ namespace X3
             return Attacker(KingSquare(!Side), Colour(Side), false) != 0;
         }
 
-        private static List<Move> Legal(bool capturesOnly)
+        private static List<Move> Legal()
         {
             List<Move> legal = new List<Move>();
-            foreach (Move m in Pseudo(capturesOnly))
+            foreach (Move m in Pseudo(false))
             {
                 Make(m);
                 if (!Exposed())
@@ -960,7 +964,7 @@ namespace X3
         {
             if (depth < 1)
                 return 1;
-            List<Move> moves = Legal(false);
+            List<Move> moves = Legal();
             if (depth == 1)
                 return moves.Count;
             long nodes = 0;
