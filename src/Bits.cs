@@ -20,8 +20,7 @@ namespace X3
 
         public static void RemoveBit(ref Int64 data, Int64 square)
         {
-            // XOR toggles rather than clears, so removing a bit that is not set turns it on.
-            data = (data ^ square);
+            data = (data & ~square);
         }
     }
 }

@@ -112,7 +112,7 @@ namespace X3
                     break;
                 case XBoardProtocolCommandType.Remove:
                     // Retracts two plies, one per side, so the same side is to move again.
-                    if (Board.HalfMoveClock > 2)
+                    if (Board.HalfMoveClock >= 2)
                     {
                         _chessBoard.UnmakeMove();
                         _chessBoard.UnmakeMove();
@@ -121,66 +121,78 @@ namespace X3
                 // Book conversion reads bookl.txt twice. The first pass counts lines, and total /
                 // 2 is the expected number of move lines, used only for progress.
                 case XBoardProtocolCommandType.Convert:
-                    TextReader reader = new StreamReader("bookl.txt");
-                    TextWriter writer = new StreamWriter("x3-book.txt");
-
-                    int count = 0;
-                    int total = 0;
-                    int curr = 0;
-                    int max = 0;
-                    string text = null;
-                    long key = 0;
-                    while ((text = reader.ReadLine()) != null)
-                        total++;
-                    reader.Close();
-                    total = total / 2;
-                    reader = new StreamReader("bookl.txt");
-                    while ((text = reader.ReadLine()) != null)
+                    TextReader reader = null;
+                    TextWriter writer = null;
+                    try
                     {
-                        // A line containing '/' is a FEN. Its hash becomes the key for the move
-                        // line that follows it.
-                        if (text.IndexOf('/') > 0)
+                        reader = new StreamReader("bookl.txt");
+                        writer = new StreamWriter("x3-book.txt");
+
+                        int count = 0;
+                        int total = 0;
+                        int curr = 0;
+                        int max = 0;
+                        string text = null;
+                        long key = 0;
+                        while ((text = reader.ReadLine()) != null)
+                            total++;
+                        reader.Close();
+                        total = total / 2;
+                        reader = new StreamReader("bookl.txt");
+                        while ((text = reader.ReadLine()) != null)
                         {
-                            key = Board.CalculateHash(text);
-                        }
-                        else
-                        {
-                            if ((text.IndexOf('{') > 0) && (text.Length > 3))
+                            // A line containing '/' is a FEN. Its hash becomes the key for the move
+                            // line that follows it.
+                            if (text.IndexOf('/') > 0)
                             {
-                                string[] arr = text.Split(new char[] { ' ' });
-                                string str = string.Empty;
-                                max = 0;
-                                foreach (string s in arr)
+                                key = Board.CalculateHash(text);
+                            }
+                            else
+                            {
+                                if ((text.IndexOf('{') > 0) && (text.Length > 3))
                                 {
-
-                                    // The braces become spaces, which Int32.Parse allows around
-                                    // the digits, e.g. "{12}" gives " 12 " and then 12.
-                                    curr = Int32.Parse(s.Substring(s.IndexOf('{')).Replace('{', ' ').Replace('}', ' '));
-                                    // Only the first four characters of each token are kept. A
-                                    // count at or above the current max goes to the front, and
-                                    // others are appended. For example, "e2e4{5} d2d4{3} g1f3{7}"
-                                    // produces ,"<key>.g1f3.e2e4.d2d4", the key in the unsigned
-                                    // form that Openings.GetMove compares.
-                                    if (curr < max)
-                                        str += s.Substring(0, 4) + ".";
-                                    else
+                                    string[] arr = text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                                    string str = string.Empty;
+                                    max = 0;
+                                    foreach (string s in arr)
                                     {
-                                        str = s.Substring(0, 4) + "." + str;
-                                        max = curr;
-                                    }
 
-                                }
-                                writer.WriteLine(",\"" + unchecked((ulong)key) + "." + str.Substring(0, str.Length - 1) + "\"");
-                                count++;
-                                if (count % 10 == 0)
-                                {
-                                    Console.WriteLine("Progress = {0} % ({1}/{2})", (double)100 * count / total, count, total);
+                                        // The braces become spaces, which Int32.Parse allows around
+                                        // the digits, e.g. "{12}" gives " 12 " and then 12.
+                                        curr = Int32.Parse(s.Substring(s.IndexOf('{')).Replace('{', ' ').Replace('}', ' '));
+                                        // Only the first four characters of each token are kept. A
+                                        // count at or above the current max goes to the front, and
+                                        // others are appended. For example, "e2e4{5} d2d4{3} g1f3{7}"
+                                        // produces ,"<key>.g1f3.e2e4.d2d4", the key in the unsigned
+                                        // form that Openings.GetMove compares.
+                                        if (curr < max)
+                                            str += s.Substring(0, 4) + ".";
+                                        else
+                                        {
+                                            str = s.Substring(0, 4) + "." + str;
+                                            max = curr;
+                                        }
+
+                                    }
+                                    writer.WriteLine(",\"" + unchecked((ulong)key) + "." + str.Substring(0, str.Length - 1) + "\"");
+                                    count++;
+                                    if (count % 10 == 0)
+                                    {
+                                        Console.WriteLine("Progress = {0} % ({1}/{2})", (double)100 * count / total, count, total);
+                                    }
                                 }
                             }
                         }
+                        reader.Close();
+                        writer.Close();
                     }
-                    reader.Close();
-                    writer.Close();
+                    catch (Exception ex)
+                    {
+                        // A missing or malformed bookl.txt ends the conversion, not the program.
+                        Console.WriteLine(this.ToString() + ": " + ex.Message);
+                        if (reader != null) reader.Close();
+                        if (writer != null) writer.Close();
+                    }
                     break;
                 case XBoardProtocolCommandType.GenHash:
                     _chessBoard.GenerateRandomNumbers();
@@ -194,12 +206,12 @@ namespace X3
                     break;
                 case XBoardProtocolCommandType.Time:
                     int val = 30000;
-                    Int32.TryParse(_XBoardCommand.FirstParameter, out val);
+                    if (!Int32.TryParse(_XBoardCommand.FirstParameter, out val)) val = 30000;
                     _chessBoard.TimeLeft = val;
                     break;
                 case XBoardProtocolCommandType.Otim:
                     int otim = 30000;
-                    Int32.TryParse(_XBoardCommand.FirstParameter, out otim);
+                    if (!Int32.TryParse(_XBoardCommand.FirstParameter, out otim)) otim = 30000;
                     _chessBoard.OponentTime = otim;
                     break;
                 case XBoardProtocolCommandType.Go:

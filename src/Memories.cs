@@ -67,13 +67,12 @@ namespace X3
                 delimiters[0] = '\r';
                 delimiters[1] = '\n';
                 string text;
-                TextReader reader = new StreamReader(name);
-                text = reader.ReadToEnd();
+                using (TextReader reader = new StreamReader(name))
+                    text = reader.ReadToEnd();
                 lines = text.Split(delimiters,  StringSplitOptions.RemoveEmptyEntries );
-                reader.Close();
                 // After the header, a FEN line and then its line of "move{popularity}" tokens.
                 for (int index = 1; index + 1 < lines.Length; index += 2)
-                    foreach (string token in lines[index + 1].Split(' '))
+                    foreach (string token in lines[index + 1].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
                         AdjustPosition(lines[index], token.Substring(0, token.IndexOf('{')), Int32.Parse(token.Substring(token.IndexOf('{') + 1).TrimEnd('}')));
 
                 return true;

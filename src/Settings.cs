@@ -122,19 +122,21 @@ namespace X3
         #endregion
         #region Private Methods
         /// <summary>
-        /// If the branch is missing, pKey is null and the call throws. Any exception returns
-        /// defaultValue and marks the whole load as failed.
+        /// A missing value gives defaultValue. If the branch is missing, pKey is null and the call
+        /// throws; any exception returns defaultValue and marks the whole load as failed.
         /// </summary>
         private string read(string key, string defaultValue)
         {
-            RegistryKey pKey = Registry.LocalMachine.OpenSubKey(_branch);
-            try
+            using (RegistryKey pKey = Registry.LocalMachine.OpenSubKey(_branch))
             {
-                return (string)(pKey.GetValue(key));
-            }
-            catch
-            {
-                _settingsHasBeenRead = false;
+                try
+                {
+                    return (string)(pKey.GetValue(key, defaultValue));
+                }
+                catch
+                {
+                    _settingsHasBeenRead = false;
+                }
             }
             return defaultValue;
         }
@@ -145,14 +147,16 @@ namespace X3
         /// </summary>
         private int read(string key, int defultValue)
         {
-            RegistryKey pKey = Registry.LocalMachine.OpenSubKey(_branch);
-            try
+            using (RegistryKey pKey = Registry.LocalMachine.OpenSubKey(_branch))
             {
-                return (int)(pKey.GetValue(key));
-            }
-            catch
-            {
-                _settingsHasBeenRead = false;
+                try
+                {
+                    return (int)(pKey.GetValue(key));
+                }
+                catch
+                {
+                    _settingsHasBeenRead = false;
+                }
             }
             return defultValue;
         }
@@ -163,51 +167,59 @@ namespace X3
         /// </summary>
         private string write(string key, string value)
         {
-            RegistryKey pKey = Registry.LocalMachine.OpenSubKey(_branch, true);
-            try
+            using (RegistryKey pKey = Registry.LocalMachine.OpenSubKey(_branch, true))
             {
-                pKey.SetValue(key, value);
-            }
-            catch
-            {
-                _settingsHasBeenWritten = false;
+                try
+                {
+                    pKey.SetValue(key, value);
+                }
+                catch
+                {
+                    _settingsHasBeenWritten = false;
+                }
             }
             return value;
         }
 
         private int write(string key, int value)
         {
-            RegistryKey pKey = Registry.LocalMachine.OpenSubKey(_branch, true);
-            try
+            using (RegistryKey pKey = Registry.LocalMachine.OpenSubKey(_branch, true))
             {
-                pKey.SetValue(key, value);
-            }
-            catch
-            {
-                _settingsHasBeenWritten = false;
+                try
+                {
+                    pKey.SetValue(key, value);
+                }
+                catch
+                {
+                    _settingsHasBeenWritten = false;
+                }
             }
             return value;
         }
     
         /// <summary>
-        /// Copies every value under the branch into the table. A failed Add marks the load as
-        /// failed but does not stop the loop.
+        /// Copies every value under the branch into the table; a missing branch fails the load. A
+        /// failed Add marks the load as failed but does not stop the loop.
         /// </summary>
         private bool LoadSettings()
         {
-            RegistryKey oSubKey = Registry.LocalMachine.OpenSubKey(_branch);
-            _settingsHasBeenRead = true;
-            string[] Names;
-            Names = oSubKey.GetValueNames();
-            for (int Index = 0; (Index < Names.Length); Index = (Index + 1))
+            using (RegistryKey oSubKey = Registry.LocalMachine.OpenSubKey(_branch))
             {
-                try
+                if (oSubKey == null)
+                    return false;
+                _settingsHasBeenRead = true;
+                string[] Names;
+                Names = oSubKey.GetValueNames();
+                for (int Index = 0; (Index < Names.Length); Index = (Index + 1))
                 {
-                    this.Add(Names[Index], oSubKey.GetValue(Names[Index]));
-                }
-                catch
-                {
-                    _settingsHasBeenRead = false;
+                    try
+                    {
+                        this.Add(Names[Index], oSubKey.GetValue(Names[Index]));
+                    }
+                    catch
+                    {
+                        _settingsHasBeenRead = false;
+                    }
                 }
             }
             return _settingsHasBeenRead;
@@ -246,7 +258,7 @@ namespace X3
             if (details.Count == 0)
                 return false;
             _settingsHasBeenWritten = true;
-            Registry.LocalMachine.CreateSubKey(_branch);
+            Registry.LocalMachine.CreateSubKey(_branch).Close();
             foreach (Object o in details.Keys)
             {
                 if(details[o.ToString()] != null)

@@ -344,7 +344,11 @@ namespace X3
             if (command.IndexOf(KeyWordSpeed) != -1)
             {
                 FirstParameter = parameter;
-                return XBoardProtocolCommandType.Speed;
+                short d;
+                // Like perft, the depth must fit in Int16.
+                if (Int16.TryParse(parameter, out d))
+                    return XBoardProtocolCommandType.Speed;
+                return XBoardProtocolCommandType.Error;
             }
 
             // "umove" must come before "move", because "umove" contains "move".

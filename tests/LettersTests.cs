@@ -64,6 +64,11 @@ namespace X3.Tests
             output = Start("", "eval\nquit\n");
             Assert.Equal(before + 1000, int.Parse(Regex.Match(output, "Eval = (-?[0-9]+)").Groups[1].Value));
 
+            // A value missing from the branch is read as its default, and written back after the game.
+            File.WriteAllText(Path.Combine(branch, "values.xml"), Regex.Replace(values, "<value name=\"FEN\"[^<]*</value>", ""));
+            Start("", "quit\n");
+            Assert.Contains(StartPosition, File.ReadAllText(Path.Combine(branch, "values.xml")));
+
             Start("u", "");
             Assert.False(Directory.Exists(branch));
         }
@@ -71,6 +76,7 @@ namespace X3.Tests
         [Fact]
         public void TheLearningFileIsWrittenPlayedConvertedAndCleanedUp()
         {
+            Assert.Contains("White to move", Start("", "convert\nprint\nquit\n"));
             Start("l", "thinking off\ne2e4\ne7e5\nquit\n");
             string[] lines = File.ReadAllLines(LearningFile);
             Assert.Equal(new string[] { StartPosition, "e2e4{1}", "rnbqkbnr/pppppppp/8/8/4P3/8/PPPP1PPP/RNBQKBNR b KQkq e3 0 1", "e7e5{1}" },

@@ -60,6 +60,7 @@ namespace X3.Tests
             string output = Run("speed 2");
             Assert.Contains("Best move = ", output);
             Assert.Matches("Nodes = [1-9][0-9]*, Time = [0-9]+ ms", output);
+            Assert.Equal("Wrong parameter(s).\n", Run("speed x"));
         }
     }
 }

@@ -70,8 +70,6 @@ namespace X3.Tests
             Run("g1f3", "b8c6", "remove");
             Assert.Equal(afterTwo, Fen);
             Run("remove");
-            Assert.Equal(afterTwo, Fen);
-            Run("undo", "undo");
             Assert.Equal(Start, Fen);
         }
 
