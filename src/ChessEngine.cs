@@ -205,12 +205,12 @@ namespace X3
                     Console.Out.WriteLine("incremental = " + Board.ZobristKey);
                     break;
                 case XBoardProtocolCommandType.Time:
-                    int val = 30000;
+                    int val;
                     if (!Int32.TryParse(_XBoardCommand.FirstParameter, out val)) val = 30000;
                     _chessBoard.TimeLeft = val;
                     break;
                 case XBoardProtocolCommandType.Otim:
-                    int otim = 30000;
+                    int otim;
                     if (!Int32.TryParse(_XBoardCommand.FirstParameter, out otim)) otim = 30000;
                     _chessBoard.OponentTime = otim;
                     break;
