@@ -7,23 +7,22 @@ namespace X3
 
 		public static string GetMove(long key)
 		{
-			string empty = string.Empty;
+			string move = string.Empty;
 			// The signed key is reinterpreted as unsigned so values with the top bit set match
 			// their unsigned decimal form in the table, e.g. -1 becomes 18446744073709551615.
 			string keyText = unchecked((ulong)key).ToString();
-			foreach (string text in Openings.Lines)
+			foreach (string text in Lines)
 			{
 				string[] array = text.Split(new char[] { '.' });
 				// The match is an exact string comparison; the first matching entry wins, and no
 				// match returns an empty string.
-				bool flag = array[0] == keyText;
-				if (flag)
+				if (array[0] == keyText)
 				{
-					empty = array[1];
+					move = array[1];
 					break;
 				}
 			}
-			return empty;
+			return move;
 		}
 	}
 }
