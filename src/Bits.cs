@@ -10,7 +10,7 @@ namespace X3
     {
         public static bool GetBit(Int64 data, Int64 square)
         {
-            return ((data & square) == square) ? true : false;
+            return (data & square) == square;
         }
 
         public static void SetBit(ref Int64 data, Int64 square)

@@ -64,18 +64,14 @@ namespace X3
         {
             if (_chessBoard.Thinking)
             {
-                List<Move> myMoves = new List<Move>();
-                myMoves = _chessBoard.Generator();
+                List<Move> myMoves = _chessBoard.Generator();
                 if (myMoves.Count > 0)
                 {
                     Move ComputerMove;
                     if (myMoves.Count == 1)
                         ComputerMove = myMoves[0];
                     else
-                    {
-                        ComputerMove = new Move();
                         ComputerMove = _chessBoard.ComputerMove();
-                    }
                     // The "move " prefix is the protocol form the GUI reads as the engine's move.
                     Console.Out.WriteLine("move " + Move.Description(ComputerMove));
                     _chessBoard.MakeUserMove(ComputerMove);
@@ -218,8 +214,7 @@ namespace X3
                     // Go searches only when the engine plays White.
                     if (_chessBoard.PlayWhite)
                     {
-                        Move ComputerMove = new Move();
-                        ComputerMove = _chessBoard.ComputerMove();
+                        Move ComputerMove = _chessBoard.ComputerMove();
                         if (ComputerMove != null)
                         {
                             Console.Out.WriteLine("move " + Move.Description(ComputerMove));
@@ -274,7 +269,6 @@ namespace X3
                     }
                     break;
                 case XBoardProtocolCommandType.Umove:
-                    Move inputMove = new Move(_XBoardCommand.FirstParameter);
                     _chessBoard.UnmakeMove();
                     break;
                 case XBoardProtocolCommandType.Moves:

@@ -63,9 +63,7 @@ namespace X3
             {
                 // The split uses both CR and LF and drops empty entries, so CRLF line ends and
                 // blank lines leave no empty strings in lines.
-                char[] delimiters = new char[2];
-                delimiters[0] = '\r';
-                delimiters[1] = '\n';
+                char[] delimiters = new char[] { '\r', '\n' };
                 string text;
                 using (TextReader reader = new StreamReader(name))
                     text = reader.ReadToEnd();

@@ -28,7 +28,7 @@ namespace X3
                     ((LearnedMove)LearnedMoves[move]).Popularity = populatity;
             else
             {
-                LearnedMove lm; ;
+                LearnedMove lm;
                 if (populatity == -1)
                 {
                     lm = new LearnedMove(move, 1);

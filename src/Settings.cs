@@ -208,13 +208,12 @@ namespace X3
                 if (oSubKey == null)
                     return false;
                 _settingsHasBeenRead = true;
-                string[] Names;
-                Names = oSubKey.GetValueNames();
-                for (int Index = 0; (Index < Names.Length); Index = (Index + 1))
+                string[] names = oSubKey.GetValueNames();
+                for (int index = 0; index < names.Length; index++)
                 {
                     try
                     {
-                        this.Add(Names[Index], oSubKey.GetValue(Names[Index]));
+                        this.Add(names[index], oSubKey.GetValue(names[index]));
                     }
                     catch
                     {

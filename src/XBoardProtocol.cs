@@ -343,7 +343,6 @@ namespace X3
                 return XBoardProtocolCommandType.Accepted;
             if (command.IndexOf(KeyWordSpeed) != -1)
             {
-                FirstParameter = parameter;
                 short d;
                 // Like perft, the depth must fit in Int16.
                 if (Int16.TryParse(parameter, out d))
