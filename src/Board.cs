@@ -85,7 +85,7 @@ namespace X3
         /// Centiseconds, as the time and otim commands give them.
         /// </summary>
         public int TimeLeft = 90000;
-        public int OponentTime = 90000;
+        public int OpponentTime = 90000;
 
         private TranspositionTable _table;
         private Move[,] _killers;
@@ -382,7 +382,7 @@ namespace X3
             {
                 if ((FiftyMovesRule >= 100) || Repeated(1))
                     return 0;
-                if (_table.Retrive(ZobristKey, Side, depth, alpha, beta, out stored))
+                if (_table.Retrieve(ZobristKey, Side, depth, alpha, beta, out stored))
                     return stored;
             }
             bool check = InCheck();
@@ -678,7 +678,7 @@ namespace X3
             foreach (Figure f in Alive(_white, _black))
                 if (f.Type != FigureType.King)
                     material += Math.Abs(f.Value);
-            short[] thresholds = { _dna._LATE_ENGAME_PAHSE, _dna._ENDGAME_PHASE, _dna._LATE_MIDDLEGAME_PHASE, _dna._MIDDLEGAME_PHASE };
+            short[] thresholds = { _dna._LATE_ENDGAME_PHASE, _dna._ENDGAME_PHASE, _dna._LATE_MIDDLEGAME_PHASE, _dna._MIDDLEGAME_PHASE };
             GamePhase[] phases = { GamePhase.LateEndGame, GamePhase.Endgame, GamePhase.LateMiddlegame, GamePhase.Middlegame };
             Phase = GamePhase.Middlegame;
             for (int index = thresholds.Length - 1; index >= 0; index--)

@@ -208,7 +208,7 @@ namespace X3
                 case XBoardProtocolCommandType.Otim:
                     int otim;
                     if (!Int32.TryParse(_XBoardCommand.FirstParameter, out otim)) otim = 30000;
-                    _chessBoard.OponentTime = otim;
+                    _chessBoard.OpponentTime = otim;
                     break;
                 case XBoardProtocolCommandType.Go:
                     // Go searches only when the engine plays White.

@@ -32,7 +32,7 @@ namespace X3
         /// Phase thresholds rise from late endgame to middlegame, 2000 to 5000; overriding one
         /// independently can break that ordering.
         /// </summary>
-        public Int16 _LATE_ENGAME_PAHSE     = 2000;
+        public Int16 _LATE_ENDGAME_PHASE    = 2000;
         public Int16 _ENDGAME_PHASE         = 3000;
         public Int16 _LATE_MIDDLEGAME_PHASE = 4000;
         public Int16 _MIDDLEGAME_PHASE      = 5000;

@@ -8,10 +8,10 @@ namespace X3
         public string Anot;
         public int Popularity;
 
-        public LearnedMove(string move, int populatity)
+        public LearnedMove(string move, int popularity)
         {
             Anot = move;
-            Popularity = populatity;
+            Popularity = popularity;
         }
     }
 }

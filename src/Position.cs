@@ -16,27 +16,27 @@ namespace X3
         }
 
         /// <summary>
-        /// A populatity of -1 adds one to an existing move or starts a new one at 1. Any other
+        /// A popularity of -1 adds one to an existing move or starts a new one at 1. Any other
         /// value replaces the count exactly as given.
         /// </summary>
-        public void AdjustMove(string move, int populatity)
+        public void AdjustMove(string move, int popularity)
         {
             if (LearnedMoves.Contains(move))
-                if (populatity == -1)
+                if (popularity == -1)
                     ((LearnedMove)LearnedMoves[move]).Popularity++;
                 else
-                    ((LearnedMove)LearnedMoves[move]).Popularity = populatity;
+                    ((LearnedMove)LearnedMoves[move]).Popularity = popularity;
             else
             {
                 LearnedMove lm;
-                if (populatity == -1)
+                if (popularity == -1)
                 {
                     lm = new LearnedMove(move, 1);
                     LearnedMoves.Add(move, lm);
                 }
                 else
                 {
-                    lm = new LearnedMove(move, populatity);
+                    lm = new LearnedMove(move, popularity);
                     LearnedMoves.Add(move, lm);
                 }
 

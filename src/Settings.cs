@@ -145,7 +145,7 @@ namespace X3
         /// A missing value or a non-int value fails the unboxing cast. The default is then returned
         /// and the load is marked as failed.
         /// </summary>
-        private int read(string key, int defultValue)
+        private int read(string key, int defaultValue)
         {
             using (RegistryKey pKey = Registry.LocalMachine.OpenSubKey(_branch))
             {
@@ -158,7 +158,7 @@ namespace X3
                     _settingsHasBeenRead = false;
                 }
             }
-            return defultValue;
+            return defaultValue;
         }
 
         /// <summary>

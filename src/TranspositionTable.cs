@@ -73,7 +73,7 @@ namespace X3
         /// Beta, a lower bound, returns only when it is &gt;= beta. Any other case returns false
         /// with value 0.
         /// </summary>
-        public bool Retrive(long key, bool whiteOnMove, int depth, int alpha, int beta, out int value)
+        public bool Retrieve(long key, bool whiteOnMove, int depth, int alpha, int beta, out int value)
         {
             int i = (int)((ulong)key % (ulong)Size);
             if (whiteOnMove)
